@@ -4,6 +4,7 @@ using Core.AgentRuntime.Application.Communication;
 using Core.AgentRuntime.Application.Execution;
 using Core.AgentRuntime.Application.Policies;
 using Core.Logging;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 public static class AgentRuntimeServiceCollectionExtensions
@@ -25,7 +26,8 @@ public static class AgentRuntimeServiceCollectionExtensions
 
         services.AddScoped<AgentToAgentBus>();
         services.AddScoped<AgentToHumanChannel>();
-        services.AddScoped<AgentToSystemAdapter>();
+        services.AddHttpClient<AgentToSystemAdapter>((provider, client) =>
+            client.BaseAddress = new Uri(provider.GetRequiredService<IConfiguration>()["AgentRuntime:SystemBaseUrl"]!));
 
         return services;
     }
