@@ -35,6 +35,7 @@ public sealed class AgentRuntimeEndpointTests : IDisposable
         {
             taskType = "answer-ticket",
             agentId = "support-agent",
+            tenantUid = "0193a1b2-7c4d-7e5f-8a6b-1c2d3e4f5a6b",
             payload = Payload(domain: "support")
         });
 

@@ -1,6 +1,7 @@
 namespace Core.AgentRuntime.Tests;
 
 using Core.AgentRuntime.Application.Communication;
+using Core.AgentRuntime.Application.Execution;
 using Core.AgentRuntime.Application.Policies;
 using Core.AgentRuntime.Domain;
 using Core.AgentRuntime.Infrastructure;
@@ -29,12 +30,30 @@ public sealed class AgentRuntimeServicesTests : IDisposable
         rules.SetBoundary("free", new AgentBoundary { AgentId = "free" });
 
         Assert.True(rules.IsWithinBoundary("writer", Uuid7.From(tenant.Value), "docs", "draft"));
-        Assert.True(rules.IsWithinBoundary("writer", null, "docs", "draft"));
+        Assert.False(rules.IsWithinBoundary("writer", null, "docs", "draft"));
         Assert.False(rules.IsWithinBoundary("unknown", tenant, "docs", "draft"));
         Assert.False(rules.IsWithinBoundary("writer", Uuid7.New(), "docs", "draft"));
         Assert.False(rules.IsWithinBoundary("writer", tenant, "billing", "draft"));
         Assert.False(rules.IsWithinBoundary("writer", tenant, "docs", "delete"));
         Assert.True(rules.IsWithinBoundary("free", tenant, "anything", "any"));
+    }
+
+    [Fact]
+    public async Task Repository_keeps_tasks_and_escalations_added_concurrently()
+    {
+        var repository = _services.GetRequiredService<IAgentRuntimeRepository>();
+        var uids = Enumerable.Range(0, 4).Select(_ => Enumerable.Range(0, 25_000).Select(_ => Uuid7.New()).ToList()).ToList();
+        await Task.WhenAll(uids.Select(part => Task.Factory.StartNew(() =>
+        {
+            foreach (var uid in part)
+            {
+                repository.UpsertTaskAsync(new AgentTask { Uid = uid, TaskType = "draft" });
+                repository.AddEscalationAsync(new AgentEscalation { Uid = uid, TaskUid = uid });
+            }
+        }, TaskCreationOptions.LongRunning)));
+
+        Assert.Equal(100_000, (await repository.GetRecentEscalationsAsync(int.MaxValue)).Count);
+        Assert.All(uids.SelectMany(part => part), uid => Assert.NotNull(repository.GetTaskAsync(uid).Result));
     }
 
     [Fact]

@@ -11,24 +11,29 @@ public sealed class AgentRuntimeRepository : IAgentRuntimeRepository
 
     public Task UpsertTaskAsync(AgentTask task, CancellationToken cancellationToken = default)
     {
-        _tasks[task.Uid] = task;
+        lock (_tasks)
+            _tasks[task.Uid] = task;
         return Task.CompletedTask;
     }
 
     public Task AddEscalationAsync(AgentEscalation escalation, CancellationToken cancellationToken = default)
     {
-        _escalations.Add(escalation);
+        lock (_escalations)
+            _escalations.Add(escalation);
         return Task.CompletedTask;
     }
 
     public Task<AgentTask?> GetTaskAsync(Uuid7 uid, CancellationToken cancellationToken = default)
     {
-        return Task.FromResult(_tasks.TryGetValue(uid, out var task) ? task : null);
+        lock (_tasks)
+            return Task.FromResult(_tasks.TryGetValue(uid, out var task) ? task : null);
     }
 
     public Task<IReadOnlyList<AgentEscalation>> GetRecentEscalationsAsync(int count, CancellationToken cancellationToken = default)
     {
-        var escalations = _escalations.TakeLast(count).ToList();
+        List<AgentEscalation> escalations;
+        lock (_escalations)
+            escalations = _escalations.TakeLast(count).ToList();
         return Task.FromResult<IReadOnlyList<AgentEscalation>>(escalations);
     }
 }

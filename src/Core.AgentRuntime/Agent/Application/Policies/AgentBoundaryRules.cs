@@ -23,7 +23,7 @@ public sealed class AgentBoundaryRules
         if (boundary is null)
             return false;
 
-        if (tenantUid.HasValue && boundary.TenantUid.HasValue && boundary.TenantUid != tenantUid)
+        if (boundary.TenantUid.HasValue && boundary.TenantUid != tenantUid)
             return false;
 
         if (boundary.AllowedDomains.Count > 0 && !boundary.AllowedDomains.Contains(domain))
