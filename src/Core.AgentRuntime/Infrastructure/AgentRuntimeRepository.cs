@@ -31,9 +31,7 @@ public sealed class AgentRuntimeRepository : IAgentRuntimeRepository
 
     public Task<IReadOnlyList<AgentEscalation>> GetRecentEscalationsAsync(int count, CancellationToken cancellationToken = default)
     {
-        List<AgentEscalation> escalations;
         lock (_escalations)
-            escalations = _escalations.TakeLast(count).ToList();
-        return Task.FromResult<IReadOnlyList<AgentEscalation>>(escalations);
+            return Task.FromResult<IReadOnlyList<AgentEscalation>>(_escalations.TakeLast(count).ToList());
     }
 }
